@@ -48,8 +48,7 @@ namespace LANNOLOR.GARNOVO.Data
 
         /// <summary>
         /// Rotates the offset from the lower-left corner into grid axes, then divides by cell size.
-        /// The int cast truncates toward zero, so points up to one cell left or below the origin
-        /// map to index 0 instead of -1.
+        /// The result is floored, so points left of or below the origin get negative indices.
         /// </summary>
         public static Pixel MapToPixel(double X, double Y, double Xll, double Yll, double rotation, double dx, double dy)
         {
@@ -57,7 +56,7 @@ namespace LANNOLOR.GARNOVO.Data
             double sinRot = Math.Sin(rotation * Math.PI / 180.0);
             double ixDouble = ((X - Xll) * cosRot + (Y - Yll) * sinRot) / dx;
             double iyDouble = ((Y - Yll) * cosRot - (X - Xll) * sinRot) / dy;
-            return new Pixel((int)ixDouble, (int)iyDouble);
+            return new Pixel((int)Math.Floor(ixDouble), (int)Math.Floor(iyDouble));
         }
 
 
@@ -70,7 +69,7 @@ namespace LANNOLOR.GARNOVO.Data
 
             double ixDouble = ((X - m_lowerLeftPoint.X) * m_cosRot + (Y - m_lowerLeftPoint.Y) * m_sinRot) / m_dx;
             double iyDouble = ((Y - m_lowerLeftPoint.Y) * m_cosRot - (X - m_lowerLeftPoint.X) * m_sinRot) / m_dy;
-            return(new Pixel((int)ixDouble, (int)iyDouble));
+            return(new Pixel((int)Math.Floor(ixDouble), (int)Math.Floor(iyDouble)));
         }
 
         public Pixel MapToPixel(Point pointMapCoor)
@@ -283,11 +282,12 @@ namespace LANNOLOR.GARNOVO.Data
 
         protected void OnPreProcess(EventInfo eventInfo)
         {
-            // Reads the field twice, so a removal on another thread between check and call could
-            // leave it null.
-            if (_preProcessHandler != null)
+            // One read of the field, so a removal on another thread cannot null it between check
+            // and call.
+            PreProcessHandler handler = _preProcessHandler;
+            if (handler != null)
             {
-                _preProcessHandler(eventInfo);
+                handler(eventInfo);
             }
         }
     }

@@ -354,7 +354,11 @@ namespace LANNOLOR.GARNOVO.Data
              // buckets.
              int nbuckets = 1 + (int)((outLevel - zMin) / dzInterval);
              if (nbuckets > 50000)
+             {
+                 // Wider buckets, so that the capped count still spans ZMin to the outlet level.
                  nbuckets = 50000;
+                 dzInterval = (outLevel - zMin) / (nbuckets - 1);
+             }
              if (nbuckets < 2)
                  nbuckets = 2;
          
@@ -417,7 +421,7 @@ namespace LANNOLOR.GARNOVO.Data
                  }
                  double fraction = (volIncr - cumVolumeElevationValues[kLower - 1]) / (cumVolumeElevationValues[kLower] - cumVolumeElevationValues[kLower - 1]);
 
-                 elevationValues[i] = ((double)i+( fraction)) * dz + zMin;
+                 elevationValues[i] = ((double)(kLower - 1) + fraction) * dz + zMin;
               }
 
              // last bin

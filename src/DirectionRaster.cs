@@ -56,7 +56,7 @@ namespace LANNOLOR.GARNOVO.Data
     {
       base.WriteToStream(writer);
       BinaryFormatter formatter = new BinaryFormatter();
-      formatter.Serialize(writer.BaseStream, this.m_LocalMinPointCollections);
+      formatter.Serialize(writer.BaseStream, this.LocalMinPoints);
       formatter.Serialize(writer.BaseStream, m_arrBitMask);
     }
 

@@ -182,12 +182,14 @@ namespace LANNOLOR.GARNOVO.Data
             if(ix >= 0 && ix < m_nx && iy >= 0 && iy < m_ny) {
 
                 m_Arr[ix + (iy * m_nx)] = z;
+                _min = _max = float.NaN;
             }
         }
 
         public void SetValue(int key, float z)
         {
             m_Arr[key] = z;
+            _min = _max = float.NaN;
         }
         #endregion
 
@@ -200,28 +202,34 @@ namespace LANNOLOR.GARNOVO.Data
 
         public float GetInterpolatedValue(double X, double Y)
         {
-            Pixel g= MapToPixel(X, Y);
-            return GetInterpolatedValue(g);
+            double ixDouble = ((X - m_lowerLeftPoint.X) * m_cosRot + (Y - m_lowerLeftPoint.Y) * m_sinRot) / m_dx;
+            double iyDouble = ((Y - m_lowerLeftPoint.Y) * m_cosRot - (X - m_lowerLeftPoint.X) * m_sinRot) / m_dy;
+            return GetInterpolatedValueAtGridPosition(ixDouble, iyDouble);
+        }
+
+        public float GetInterpolatedValue(Pixel pixel)
+        {
+            return GetInterpolatedValueAtGridPosition(pixel.ix, pixel.iy);
         }
 
         /// <summary>
-        /// Bilinear interpolation between the four cell centres around the point. The pixel
+        /// Bilinear interpolation between the four cell centres around the point. The grid
         /// coordinates are fractional within a cell, so the centre sits at +0.5. With a fraction
         /// below 0.5, the lower-left cell steps back one and the fraction grows by 1, keeping r1
         /// and r2 in [0, 1). For example, a fraction of 0.2 becomes 1.2, which gives r = 0.7 from
         /// the previous centre.
         /// </summary>
-        public float GetInterpolatedValue(Pixel pixel)
+        private float GetInterpolatedValueAtGridPosition(double xGrid, double yGrid)
         {
-            int ix = pixel.ix;
-            double rw = pixel.ix - ix;
+            int ix = (int)Math.Floor(xGrid);
+            double rw = xGrid - ix;
             if (rw < 0.5)
             {
                 ix--;
                 rw = rw + 1.0;
             }
-            int iy = pixel.iy;
-            double rh = pixel.iy - iy;
+            int iy = (int)Math.Floor(yGrid);
+            double rh = yGrid - iy;
             if (rh < 0.5)
             {
                 iy--;
@@ -389,9 +397,8 @@ namespace LANNOLOR.GARNOVO.Data
                     arr[i + j*newnx] = m_Arr[inx + iny*m_nx];
                 }
             }
-            // The new grid takes the requested lower-left point rather than the corner of the
-            // clamped pixel box.
-            return new ElevationRaster(lowerLeft, newnx, newny, dx, dy, Rotation, DelVal, arr);
+            // The new grid starts at the lower-left corner of its first copied cell.
+            return new ElevationRaster(PixelCoordToMapPoint((double)xmin, (double)ymin), newnx, newny, dx, dy, Rotation, DelVal, arr);
         }
 
         #region Find pour elevation
@@ -482,6 +489,7 @@ namespace LANNOLOR.GARNOVO.Data
                     m_Arr[key] = minElev;
                 }
             }
+            _min = _max = float.NaN;
         }
         #endregion LAKE
 
@@ -559,6 +567,7 @@ namespace LANNOLOR.GARNOVO.Data
                     m_Arr[i] = m_fDelVal;
                 }
             }
+            _min = _max = float.NaN;
         }
 
         /// <summary>
@@ -595,9 +604,8 @@ namespace LANNOLOR.GARNOVO.Data
         #endregion Gap fill internal holes in elevation grid
 
         /// <summary>
-        /// Computed once and then cached. SetValue, FillLake and the gap fill do not reset the
-        /// cache, so later changes are not reflected. On an all-no-data grid it returns MaxValue
-        /// and MinValue.
+        /// Computed once and then cached; SetValue, FillLake and the gap fill reset the cache. On an
+        /// all-no-data grid it returns MaxValue and MinValue.
         /// </summary>
         public void GetMinMax(out float min, out float max)
         {

@@ -252,10 +252,6 @@ namespace LANNOLOR.GARNOVO.Data
         /// </summary>
         public static bool AreRingsIdentical(BaseRaster raster, PixelEdgeRing ring1, PixelEdgeRing ring2)
         {
-            if (ring1.Reaches.Count != ring2.Reaches.Count)
-            {
-                return false;
-            }
             Hashtable hash = new Hashtable();
             foreach (var reach in ring1.Reaches)
             {

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 
 namespace LANNOLOR.GARNOVO.Data
 {
+    [System.Serializable]
     public class Pixel
     {
         public int ix, iy;
