@@ -11,7 +11,6 @@ if (args.Length != 2)
     Console.Error.WriteLine("usage: GarnovoExample GRID.asc RAIN");
     return 1;
 }
-CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
 CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
 
 string[] words = File.ReadAllText(args[0]).Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
