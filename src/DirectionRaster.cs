@@ -5,6 +5,7 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Diagnostics;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 
 namespace LANNOLOR.GARNOVO.Data
@@ -46,8 +47,24 @@ namespace LANNOLOR.GARNOVO.Data
       base.ReadFromStream(reader);
       m_arrBitMask = new int[nx * ny];
       BinaryFormatter formatter = new BinaryFormatter();
+      // Only the local minimum list and its pixels are read; the direction array is a plain int
+      // array that never goes through the binder.
+      formatter.Binder = new LocalMinPointsBinder();
       m_LocalMinPointCollections = formatter.Deserialize(reader.BaseStream) as List<Pixel>;
       m_arrBitMask = (int[])formatter.Deserialize(reader.BaseStream);
+    }
+
+    private sealed class LocalMinPointsBinder : SerializationBinder
+    {
+      public override Type BindToType(string assemblyName, string typeName)
+      {
+        foreach (Type type in new[] { typeof(List<Pixel>), typeof(Pixel) })
+        {
+          if (type.FullName == typeName)
+            return type;
+        }
+        throw new SerializationException("Unexpected type in direction data: " + typeName);
+      }
     }
 
     #endregion
@@ -225,6 +242,7 @@ namespace LANNOLOR.GARNOVO.Data
             var hasOutlet = HasFlatAreaOutletToBoundary(flatAreaPixel, out outlet, out outletDirection);
             if (hasOutlet)
             {
+              SetDirection(outlet.ix, outlet.iy, outletDirection);
               _BackTraceFlatArea(outlet);
             }
             else
@@ -306,10 +324,12 @@ namespace LANNOLOR.GARNOVO.Data
                 //A new undiscovered pixel is detected with none value
                 newNeighbors.Add(new Pixel(ixNew, iyNew));
 
-                if (HasAUndefinedNeighbor(ixNew, iyNew, out outletDirection))
+                directionEnum directionToUndefined;
+                if (HasAUndefinedNeighbor(ixNew, iyNew, out directionToUndefined))
                 {
                   foundOutlet = true;
-                  outlet = new Pixel(ix, iy);
+                  outlet = new Pixel(ixNew, iyNew);
+                  outletDirection = directionToUndefined;
                 }
               }
             }

@@ -66,7 +66,7 @@ namespace LANNOLOR.GARNOVO.Data
         }
 
         /// <summary>
-        /// Reaches with toId are also kept in the hash so HasAnyReachOuterId stays correct after
+        /// fromId leaves the hash and toId enters it, so HasAnyReachOuterId stays correct after
         /// renaming.
         /// </summary>
         public void ChangeReachesOuterId(int fromId, int toId)
@@ -75,6 +75,7 @@ namespace LANNOLOR.GARNOVO.Data
             {
                 return;
             }
+            _outerIdHash.Remove(fromId);
             foreach (var r in Reaches)
             {
                 if (r.OuterId == fromId)

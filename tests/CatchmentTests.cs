@@ -29,7 +29,7 @@ namespace LANNOLOR.GARNOVO.Data.Tests
         }
 
         [Fact]
-        public void EnclosedFlatGetsOneLocalMinimum()
+        public void EnclosedFlatGetsOneLocalMinimumAndAnEdgeFlatDrainsOut()
         {
             var rows = new float[5][];
             for (int r = 0; r < 5; r++)
@@ -47,6 +47,17 @@ namespace LANNOLOR.GARNOVO.Data.Tests
             {
                 Assert.NotEqual(DirectionRaster.directionEnum.NONE, directions.GetDirection(p.ix, p.iy));
             }
+
+            dem = Grids.Raster(new[] { new float[] { 9, 9, 9, 9 }, new float[] { 5, 5, 5, 9 }, new float[] { 9, 9, 9, 9 } });
+            directions = new GarnovoModel(dem).DirectionRaster;
+            directions.SetStepestDescentDirections(dem.fArrar, dem.DelVal);
+            directions.PostProcessFlatArea();
+
+            Assert.Empty(directions.LocalMinPoints);
+            Assert.Equal(DirectionRaster.directionEnum.WEST, directions.GetDirection(2, 1));
+            Assert.Equal(DirectionRaster.directionEnum.WEST, directions.GetDirection(1, 1));
+            Pixel next = DirectionRaster.GoInDirection(new Pixel(0, 1), directions.GetDirection(0, 1));
+            Assert.Equal(-1, next.ix);
         }
 
         [Fact]
@@ -161,6 +172,12 @@ namespace LANNOLOR.GARNOVO.Data.Tests
             Assert.Equal(3500 - 500, a.CurrentWaterVolumeExclLocalDepr, 6);
             a.RemoveFilledLocalDepressionBelowLevel(6);
             Assert.Equal(99, Assert.Single(a.FilledLocalDepressions).Id);
+
+            PixelEdgeRing ringOfB = b.OuterPixelEdgeRings[0];
+            Assert.True(ringOfB.HasAnyReachOuterId(a.ID));
+            ringOfB.ChangeReachesOuterId(a.ID, 77);
+            Assert.False(ringOfB.HasAnyReachOuterId(a.ID));
+            Assert.True(ringOfB.HasAnyReachOuterId(77));
         }
 
         [Theory]

@@ -125,7 +125,7 @@ namespace LANNOLOR.GARNOVO.Data.Tests
         }
 
         [Fact]
-        public void ElevationRasterRefusesAPayloadThatIsNoHeightArray()
+        public void SavedGridsRefuseAPayloadOfAnotherType()
         {
             var stream = new MemoryStream();
             var writer = new BinaryWriter(stream);
@@ -135,6 +135,15 @@ namespace LANNOLOR.GARNOVO.Data.Tests
             stream.Position = 0;
 
             Assert.Throws<SerializationException>(() => new ElevationRaster(new BinaryReader(stream)));
+
+            stream = new MemoryStream();
+            writer = new BinaryWriter(stream);
+            new BaseRaster().WriteToStream(writer);
+            new BinaryFormatter().Serialize(stream, new List<string> { "(2, 3)" });
+            new BinaryFormatter().Serialize(stream, new int[0]);
+            stream.Position = 0;
+
+            Assert.Throws<SerializationException>(() => new DirectionRaster(new BinaryReader(stream)));
         }
 
         [Theory]
