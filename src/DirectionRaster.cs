@@ -94,14 +94,14 @@ namespace LANNOLOR.GARNOVO.Data
         {
           //Fill the neigborhood array
           int icenter = ix + iy * m_nx; // the center is ix, iy 
-          int ieast = icenter - 1;
-          int iwest = icenter + 1;
+          int iwest = icenter - 1;
+          int ieast = icenter + 1;
           int ibelow = icenter - m_nx;
           int iabove = icenter + m_nx;
-          int isb = ibelow - 1; // the pixel Below the Western pixel
-          int ibe = ibelow + 1; // the pixel Below the Eastern pixel
-          int iae = iabove - 1; // the pixel Above the Western pixel
-          int ias = iabove + 1; // the pixel Above the Eastern pixel
+          int isouthwest = ibelow - 1; // the pixel Below the Western pixel
+          int isoutheast = ibelow + 1; // the pixel Below the Eastern pixel
+          int inorthwest = iabove - 1; // the pixel Above the Western pixel
+          int inortheast = iabove + 1; // the pixel Above the Eastern pixel
 
           //Find the stepest descent direction
           float fLeast = float.MaxValue; //the initial difference
@@ -145,7 +145,7 @@ namespace LANNOLOR.GARNOVO.Data
             }
 
            //Check East
-            fNeighbor = (ix + 1 < m_nx) ? fArr[iwest] : fDelVal;
+            fNeighbor = (ix + 1 < m_nx) ? fArr[ieast] : fDelVal;
             if (fNeighbor != fDelVal)
             {
               float difference = fNeighbor - fCenter;
@@ -157,7 +157,7 @@ namespace LANNOLOR.GARNOVO.Data
             }
 
             //Check West
-            fNeighbor = (ix - 1 >= 0) ? fArr[ieast] : fDelVal;
+            fNeighbor = (ix - 1 >= 0) ? fArr[iwest] : fDelVal;
             if (fNeighbor != fDelVal)
             {
               float difference = fNeighbor - fCenter;
@@ -169,7 +169,7 @@ namespace LANNOLOR.GARNOVO.Data
             }
 
             //Check NorthEast
-            fNeighbor = (ix + 1 < m_nx && iy + 1 < m_ny) ? fArr[ias] : fDelVal;
+            fNeighbor = (ix + 1 < m_nx && iy + 1 < m_ny) ? fArr[inortheast] : fDelVal;
             if (fNeighbor != fDelVal)
             {
               float difference = (fNeighbor - fCenter) * invSqrt2;
@@ -181,7 +181,7 @@ namespace LANNOLOR.GARNOVO.Data
             }
 
             //check NorthWest
-            fNeighbor = (ix - 1 >= 0 && iy + 1 < m_ny) ? fArr[iae] : fDelVal;
+            fNeighbor = (ix - 1 >= 0 && iy + 1 < m_ny) ? fArr[inorthwest] : fDelVal;
             if (fNeighbor != fDelVal)
             {
               float difference = (fNeighbor - fCenter) * invSqrt2;
@@ -193,7 +193,7 @@ namespace LANNOLOR.GARNOVO.Data
             }
 
             //check SouthEast
-            fNeighbor = (ix + 1 < m_nx && iy - 1 >= 0) ? fArr[ibe] : fDelVal;
+            fNeighbor = (ix + 1 < m_nx && iy - 1 >= 0) ? fArr[isoutheast] : fDelVal;
             if (fNeighbor != fDelVal)
             {
               float difference = (fNeighbor - fCenter) * invSqrt2;
@@ -205,7 +205,7 @@ namespace LANNOLOR.GARNOVO.Data
             }
 
             //check SouthWest
-            fNeighbor = (ix - 1 >= 0 && iy - 1 >= 0) ? fArr[isb] : fDelVal;
+            fNeighbor = (ix - 1 >= 0 && iy - 1 >= 0) ? fArr[isouthwest] : fDelVal;
             if (fNeighbor != fDelVal)
             {
               float difference = (fNeighbor - fCenter) * invSqrt2;
