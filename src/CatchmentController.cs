@@ -104,12 +104,12 @@ namespace LANNOLOR.GARNOVO.Data
                // depression of 100 over Area 400 gives 1.0.
                if (_rainCheckPoint == -1)
                {
-                   double voluem = MaxVolume;
+                   double volume = MaxVolume;
                    foreach (LocalDepression locDep in FilledLocalDepressions)
                    {
-                       voluem = voluem + locDep.SpillVolume;
+                       volume = volume + locDep.SpillVolume;
                    }
-                   _rainCheckPoint = voluem  / this.Area;
+                   _rainCheckPoint = volume  / this.Area;
                }
                return _rainCheckPoint; 
            }
@@ -272,7 +272,7 @@ namespace LANNOLOR.GARNOVO.Data
             List<PixelEdgeRing> list = new List<PixelEdgeRing>();
             // Catchments whose outer ring has a reach bordering this catchment are candidates for
             // lying inside it.
-            List<Catchment> catchmentsInRing = CatchmentsExtent.GetCatchmentsFilteredByOuterReacheId(_garnovoModel.Catchments, this.ID);
+            List<Catchment> catchmentsInRing = CatchmentsExtensions.GetCatchmentsFilteredByOuterReachId(_garnovoModel.Catchments, this.ID);
 
             foreach (Catchment catchment in catchmentsInRing)
             { // find the start point of trace and the direction to go
@@ -614,14 +614,14 @@ namespace LANNOLOR.GARNOVO.Data
   
     }
 
-   internal static class CatchmentsExtent
+   internal static class CatchmentsExtensions
    {
        /// <summary>
-       /// returns those catchments of the list, which have an outer ring that has a reach with an id of likeOuterId
+       /// returns those catchments of the list, which have an outer ring that has a reach with an id of outerId
        /// </summary>
        /// <param name="catchments"></param>
        /// <param name="outerId"></param>
-       public static List<Catchment> GetCatchmentsFilteredByOuterReacheId(this List<Catchment> catchments, int outerId)
+       public static List<Catchment> GetCatchmentsFilteredByOuterReachId(this List<Catchment> catchments, int outerId)
        {
            List<Catchment> catchmentsInRing = new List<Catchment>();
 

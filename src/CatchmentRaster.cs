@@ -234,9 +234,9 @@ namespace LANNOLOR.GARNOVO.Data
       // Any key identifies the catchment, because every key in the set has the same id. An empty
       // set gives key 0, so cell (0, 0) decides the id.
       int someKey = 0;
-      foreach (object obj2 in catchmentKeys.Keys)
+      foreach (object pixelKey in catchmentKeys.Keys)
       {
-        someKey = (int)obj2;
+        someKey = (int)pixelKey;
         break;
       }
       int ix = someKey%m_nx;
@@ -250,9 +250,9 @@ namespace LANNOLOR.GARNOVO.Data
       outletLevel = float.MaxValue;
       spillToCatchmentID = -1;
 
-      foreach (object obj1 in catchmentKeys.Keys)
+      foreach (object pixelKey in catchmentKeys.Keys)
       {
-        int key = (int) obj1;
+        int key = (int) pixelKey;
         int ixPix = key%m_nx;
         int iyPix = key/m_nx;
 
@@ -519,12 +519,12 @@ namespace LANNOLOR.GARNOVO.Data
 
         var pixelEdge = new PixelEdge(new Pixel(ix, iy), direction);
 
-        int innnerIdOfPix = -1;
+        int innerIdOfPix = -1;
         int outerIdOfPix = -1;
-        GetInnerOuterIdOfPixelEdge(pixelEdge, out innnerIdOfPix, out outerIdOfPix);
+        GetInnerOuterIdOfPixelEdge(pixelEdge, out innerIdOfPix, out outerIdOfPix);
         // The ids on both sides are stored with each edge, so later code can tell which catchment
         // lies across it. Outside the raster the outer id is -1.
-        pixelBoundary.AddPixelEdge(pixelEdge, innnerIdOfPix, outerIdOfPix);
+        pixelBoundary.AddPixelEdge(pixelEdge, innerIdOfPix, outerIdOfPix);
 
         int key1 = ix + iy * m_nx;
         if (!usedPixels.Contains(key1)) //not found before
@@ -584,9 +584,9 @@ namespace LANNOLOR.GARNOVO.Data
 
     public void ChangeID(Hashtable catchmentPixelsHash, int toId)
     {
-      foreach (object obj1 in catchmentPixelsHash.Keys)
+      foreach (object pixelKey in catchmentPixelsHash.Keys)
       {
-        int idx = (int)obj1;
+        int idx = (int)pixelKey;
         this.SetCatchmentNumber((short)toId, idx);
       }
     }
@@ -1084,9 +1084,9 @@ namespace LANNOLOR.GARNOVO.Data
       bool didCloseLoop = false;
       while (!didCloseLoop)
       {
-        Pixel tripMasterPixel;
+        Pixel diagonalPixel;
 
-        bool boundaryIsFound = OneStepAlongInteriorBoundaryAntiClockwise(ref ix, ref iy, ref direc, exteriorCatchmentId, out tripMasterPixel);
+        bool boundaryIsFound = OneStepAlongInteriorBoundaryAntiClockwise(ref ix, ref iy, ref direc, exteriorCatchmentId, out diagonalPixel);
 
         if (!boundaryIsFound)
         {
@@ -1115,9 +1115,9 @@ namespace LANNOLOR.GARNOVO.Data
           usedPixels.Add(key1, null);
         }
 
-        if (tripMasterPixel != null)
+        if (diagonalPixel != null)
         {
-          islandList.Add(tripMasterPixel);
+          islandList.Add(diagonalPixel);
         }
 
         bool isLoopClosed = PixelEdge.IsEdgesConnected(pixelEdge, pixelInnerring.GetFirstPixelEdge());
@@ -1155,20 +1155,20 @@ namespace LANNOLOR.GARNOVO.Data
       switch (edge.EdgeDirection)
       {
         case DirectionRaster.directionEnum.NORTH:
-          Pixel pixelNE = DirectionRaster.GoInDirection(edge.Pixel, DirectionRaster.directionEnum.EAST);
-          outerId = GetCatchmentNumber(pixelNE);
+          Pixel pixelEast = DirectionRaster.GoInDirection(edge.Pixel, DirectionRaster.directionEnum.EAST);
+          outerId = GetCatchmentNumber(pixelEast);
           break;
         case DirectionRaster.directionEnum.SOUTH:
-          Pixel pixelSW = DirectionRaster.GoInDirection(edge.Pixel, DirectionRaster.directionEnum.WEST); ;
-          outerId = GetCatchmentNumber(pixelSW);
+          Pixel pixelWest = DirectionRaster.GoInDirection(edge.Pixel, DirectionRaster.directionEnum.WEST);
+          outerId = GetCatchmentNumber(pixelWest);
           break;
         case DirectionRaster.directionEnum.EAST:
-          Pixel pixelSE = DirectionRaster.GoInDirection(edge.Pixel, DirectionRaster.directionEnum.SOUTH); ;
-          outerId = GetCatchmentNumber(pixelSE);
+          Pixel pixelSouth = DirectionRaster.GoInDirection(edge.Pixel, DirectionRaster.directionEnum.SOUTH);
+          outerId = GetCatchmentNumber(pixelSouth);
           break;
         case DirectionRaster.directionEnum.WEST:
-          Pixel pixelNW = DirectionRaster.GoInDirection(edge.Pixel, DirectionRaster.directionEnum.NORTH); ;
-          outerId = GetCatchmentNumber(pixelNW);
+          Pixel pixelNorth = DirectionRaster.GoInDirection(edge.Pixel, DirectionRaster.directionEnum.NORTH);
+          outerId = GetCatchmentNumber(pixelNorth);
           break;
         default:
           throw new ArgumentOutOfRangeException();

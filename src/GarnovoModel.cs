@@ -41,7 +41,7 @@ namespace LANNOLOR.GARNOVO.Data
     private CatchmentRaster _catchmentRaster;
 
     [NonSerialized()]
-    private WaterDepthRaster _waterDepthRasterRaster;
+    private WaterDepthRaster _waterDepthRaster;
 
     public double AccRain { get; set; }
 
@@ -63,7 +63,7 @@ namespace LANNOLOR.GARNOVO.Data
       _catchmentRaster = new CatchmentRaster(_elevationRaster.LowerLeftCorner, _elevationRaster.nx, _elevationRaster.ny,
         _elevationRaster.dx, _elevationRaster.dy, _elevationRaster.Rotation, _directionRaster, _elevationRaster);
 
-      _waterDepthRasterRaster = new WaterDepthRaster(_elevationRaster.LowerLeftCorner, _elevationRaster.nx, _elevationRaster.ny,
+      _waterDepthRaster = new WaterDepthRaster(_elevationRaster.LowerLeftCorner, _elevationRaster.nx, _elevationRaster.ny,
         _elevationRaster.dx, _elevationRaster.dy, _elevationRaster.Rotation, delVal);
 
     }
@@ -88,7 +88,7 @@ namespace LANNOLOR.GARNOVO.Data
 
     public WaterDepthRaster WaterDepthRaster
     {
-      get { return _waterDepthRasterRaster; }
+      get { return _waterDepthRaster; }
     }
 
 
