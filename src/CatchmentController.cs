@@ -411,7 +411,7 @@ namespace LANNOLOR.GARNOVO.Data
              // sampled volume. It then interpolates linearly inside that bucket.
              for (int i = 0; i < nbuckets-1; i++)
              {
-                 double volIncr=(double)i*dVol+minVol;
+                 double volIncr=i*dVol+minVol;
                  // At i = 0 the sampled volume equals cumVolumeElevationValues[0], which is 0. The
                  // loop therefore always advances kLower to at least 1, so kLower - 1 below stays
                  // a valid index.
@@ -421,7 +421,7 @@ namespace LANNOLOR.GARNOVO.Data
                  }
                  double fraction = (volIncr - cumVolumeElevationValues[kLower - 1]) / (cumVolumeElevationValues[kLower] - cumVolumeElevationValues[kLower - 1]);
 
-                 elevationValues[i] = ((double)(kLower - 1) + fraction) * dz + zMin;
+                 elevationValues[i] = (kLower - 1 + fraction) * dz + zMin;
               }
 
              // last bin
@@ -535,7 +535,6 @@ namespace LANNOLOR.GARNOVO.Data
         public static List<PixelEdgeRing> CombineCatchmentOuterRings(GarnovoModel garnovoModel, Catchment c1, Catchment c2)
         {
             int c1id = c1.ID;
-            int c2id =c2.ID;
             // Pairwise ring combining handles only one outer ring per catchment. Otherwise the
             // outer rings are traced again from c2's local minimum.
             if (c1.OuterPixelEdgeRings.Count>1 || c2.OuterPixelEdgeRings.Count>1){

@@ -540,9 +540,7 @@ namespace LANNOLOR.GARNOVO.Data
         // The loop ends when the newest edge joins the first edge of the ring. If the walk never
         // got back to its start it would not stop, so the step function must always move along the
         // boundary.
-        bool isLoopClosed = PixelEdge.IsEdgesConnected(pixelEdge, pixelBoundary.GetFirstPixelEdge());
-
-        didCloseLoop = isLoopClosed;
+        didCloseLoop = PixelEdge.IsEdgesConnected(pixelEdge, pixelBoundary.GetFirstPixelEdge());
       }
       // A clockwise ring means the start cell lay on the rim of a hole, not on the outer boundary.
       // Its island seeds are dropped and tracing restarts from the easternmost cell of that ring.
@@ -553,11 +551,10 @@ namespace LANNOLOR.GARNOVO.Data
 
         Pixel easternmostPixel = pixelBoundary.FindEasternmostPixel();
 
-        Pixel easternmostPixelInCatchment = easternmostPixel;
         // The easternmost pixel must belong to the catchment, because it becomes the next start
         // cell. If it is a cell from across the edge, the restart would trace a different region,
         // so it throws.
-        if (GetCatchmentNumber(easternmostPixelInCatchment) != catchmentIndx_IndexOneBased)
+        if (GetCatchmentNumber(easternmostPixel) != catchmentIndx_IndexOneBased)
         {
           throw new Exception("Wrong easternmostPixel found");
         }
@@ -565,7 +562,7 @@ namespace LANNOLOR.GARNOVO.Data
         {
           throw new Exception("Failure: Infinite loop observed.");
         }
-        seedPixels.Push(easternmostPixelInCatchment);
+        seedPixels.Push(easternmostPixel);
         pixelBoundary = _TraceCatchmentOuterPixelEdgeRing(seedPixels, usedPixels, catchmentIndx_IndexOneBased);
       }
 
@@ -1058,10 +1055,9 @@ namespace LANNOLOR.GARNOVO.Data
         int neighborCatchmentID = GetNeighborPixelCatchmentNumber(seedPixel, firstDirection);
         if (neighborCatchmentID == exteriorCatchmentId)
         {
-          direc = firstDirection;
           // Turning left from the side that faces the exterior makes the walk anticlockwise with
           // the exterior on the right.
-          direc = DirectionRaster.TurnLeft(direc); //anti clock wise
+          direc = DirectionRaster.TurnLeft(firstDirection); //anti clock wise
           break;
         }
       }
@@ -1120,9 +1116,7 @@ namespace LANNOLOR.GARNOVO.Data
           islandList.Add(diagonalPixel);
         }
 
-        bool isLoopClosed = PixelEdge.IsEdgesConnected(pixelEdge, pixelInnerring.GetFirstPixelEdge());
-
-        didCloseLoop = isLoopClosed;
+        didCloseLoop = PixelEdge.IsEdgesConnected(pixelEdge, pixelInnerring.GetFirstPixelEdge());
       }
 
 
