@@ -7,7 +7,7 @@ using LANNOLOR.GARNOVO.Data;
 namespace LANNOLOR.GARNOVO.Data
 {
   /// <summary>
-  /// A raster representing the catchment of an elevation raster. Based on a direction raster tha byhowm is a function of the elevation raster.
+  /// A raster representing the catchment of an elevation raster. Based on a direction raster that is a function of the elevation raster.
   /// Information of the number of pixels &lt; level, including total volume of water at a specified level can be retrieved.
   /// </summary>
   public class CatchmentRaster : BaseRaster
@@ -458,10 +458,10 @@ namespace LANNOLOR.GARNOVO.Data
     /// <returns>Edge ring for external boundary</returns>
     private PixelEdgeRing _TraceCatchmentOuterPixelEdgeRing(Stack<Pixel> seedPixels, Hashtable usedPixels, int catchmentIndx_IndexOneBased)
     {
+      // Bounds the recursion below: each retrace after a clockwise ring raises this count, and
+      // more than 1000 retraces abort with an exception instead of recursing without end.
       this._recursiveCounter++;
       PixelEdgeRing pixelBoundary = new PixelEdgeRing();
-      // Bounds the mutual recursion below: each retrace after a clockwise ring raises this count,
-      // and more than 1000 retraces abort with an exception instead of recursing without end.
       Pixel seedPixel = seedPixels.Pop();
       int ix = seedPixel.ix;
       int iy = seedPixel.iy;

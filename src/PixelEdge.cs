@@ -25,8 +25,7 @@ namespace LANNOLOR.GARNOVO.Data
         {
             int ex1 = 0;
             int ey1 = 0;
-            // First edge: offsets give its end corner, matching GetPixelCornerEndEdge except WEST,
-            // where this gives (ix, iy+1) and that gives (ix, iy+1) as well.
+            // First edge: offsets give its end corner, matching GetPixelCornerEndEdge.
             switch (firstEdge.EdgeDirection)
             {
                 case DirectionRaster.directionEnum.NORTH:
